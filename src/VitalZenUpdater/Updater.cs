@@ -1,0 +1,33 @@
+using System;
+using System.Xml.XPath;
+using System.ServiceModel;
+using Gallefen;
+
+namespace VitalZenUpdater
+{
+    public class Updater
+    {
+        string m_MainDir = @"C:\Temp\IVZ\CMD\";
+        public string LocalPyx
+        {
+            get
+            {
+                return @"c:\pyxvital\";
+            }
+        }
+
+        public void Start()
+        {
+            try
+            {
+                GallefenUpdate.GallefenUpdateManager Updater = new GallefenUpdate.GallefenUpdateManager();
+                Updater.OnStart(null);
+            }
+            catch (Exception ex)
+            {
+                Gallefen.EventManager.Instance.SetExeption(ex);
+
+            }
+        }
+    }
+}
