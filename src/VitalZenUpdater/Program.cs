@@ -1,0 +1,10 @@
+namespace VitalZenUpdater
+{
+    static class Program
+    {
+        static void Main()
+        {
+            new Updater().Start();
+        }
+    }
+}
