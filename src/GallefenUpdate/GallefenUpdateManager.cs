@@ -13,7 +13,7 @@ namespace GallefenUpdate
             EventManager.Instance.StartingMessage("GallefenUpdate");
 
             //Copie les fichiers nouveaux ou plus récents du dossier de mise à jour vers l'installation
-            string updateFolder = Path.GetFullPath(ConfigurationManager.AppSettings["UpdateFolder"]);
+            string updateFolder = Path.GetFullPath(ConfigurationManager.AppSettings["UpdateFolder"]).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             string installFolder = ConfigurationManager.AppSettings["InstallFolder"];
             foreach (string updateFile in Directory.GetFiles(updateFolder, "*", SearchOption.AllDirectories))
             {

@@ -64,6 +64,24 @@ namespace VitalZenUpdater.Tests
         }
 
         [Fact]
+        public void StartKeepsRelativePathsWhenUpdateFolderEndsWithASeparator()
+        {
+            Directory.CreateDirectory(Path.Combine("Update", "sub"));
+            File.WriteAllText(Path.Combine("Update", "sub", "deep.txt"), "deep");
+            string configFile = Path.Combine(m_Folder, "Update.config");
+            File.WriteAllText(configFile, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("\"Update\"", "\"Update/\""));
+            AppDomain domain = AppDomain.CreateDomain("Update", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = configFile });
+
+            using (OpenErrorService())
+            {
+                domain.DoCallBack(() => new Updater().Start());
+            }
+
+            AppDomain.Unload(domain);
+            Assert.Equal("deep", File.ReadAllText(Path.Combine("Install", "sub", "deep.txt")));
+        }
+
+        [Fact]
         public void StartReportsAFailingUpdateToTheErrorService()
         {
             using (OpenErrorService())
