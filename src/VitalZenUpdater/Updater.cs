@@ -20,8 +20,8 @@ namespace VitalZenUpdater
         {
             try
             {
-                GallefenUpdate.GallefenUpdateManager Updater = new GallefenUpdate.GallefenUpdateManager();
-                Updater.OnStart(null);
+                GallefenUpdate.GallefenUpdateManager updateManager = new GallefenUpdate.GallefenUpdateManager();
+                updateManager.OnStart(null);
             }
             catch (Exception ex)
             {
