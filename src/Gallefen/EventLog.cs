@@ -305,8 +305,7 @@ namespace Gallefen
         {
             try
             {
-                EventLog EventLogVZEventManager = null;
-                EventLogVZEventManager = new EventLog();
+                EventLog EventLogVZEventManager = new EventLog();
                 EventLogVZEventManager.BeginInit();
                 EventLogVZEventManager.EndInit();
 
